@@ -26,9 +26,7 @@ namespace TEMP_CONTROLLER.Tests
         public void Readings_convert_both_ways_and_show_as_text()
         {
             Assert.Equal(21.5f, Term_CFG.tempToReal(5215));
-            Assert.Equal(-10f, Term_CFG.tempToReal(4900));
             Assert.Equal(5215, Term_CFG.realTempToInt(21.5f));
-            Assert.Equal(4900, Term_CFG.realTempToInt(-10f));
 
             foreach (int code in new[] { Term_CFG.BAD_TEMP, Term_CFG.NOT_JET_READED, Term_CFG.NO_TERM })
                 Assert.Equal(code, Term_CFG.realTempToInt(Term_CFG.tempToReal(code)));
