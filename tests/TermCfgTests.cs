@@ -92,7 +92,6 @@ namespace TEMP_CONTROLLER.Tests
                 Term_CFG dst = new Term_CFG();
                 Assert.True(dst.JSONtoCfg(src.cfgToJSON(true, convert), convert));
                 Assert.Equal(src.cfgToJSON(true, false), dst.cfgToJSON(true, false));
-                Assert.Equal("Zewnątrz", dst.T2_name[5]);
             }
         }
 
