@@ -133,7 +133,8 @@ namespace TEMP_CONTROLLER
         }
 
         /// <summary>
-        /// If the conversion throws, the text is kept unchanged.
+        /// If the conversion throws or is not asked for, the text is kept, with '\' and '"'
+        /// escaped as in JSON.
         /// </summary>
         string toUCS(string s, bool convert)
         {
@@ -144,7 +145,7 @@ namespace TEMP_CONTROLLER
             }
             catch { ;}
 
-            return s;
+            return s?.Replace("\\", "\\\\").Replace("\"", "\\\"");
         }
 
         string toUTF(string s, bool convert)
@@ -156,7 +157,7 @@ namespace TEMP_CONTROLLER
             }
             catch { ;}
 
-            return s;
+            return System.Text.RegularExpressions.Regex.Replace(s, "\\\\(.)", "$1");
         }
 
         /// <summary>
@@ -375,12 +376,12 @@ namespace TEMP_CONTROLLER
                     {
                         string w = ADMIN.PROCKI.removeBeginSpaces(ADMIN.PROCKI.removeEndSpaces(lines[i]));
 
-                        // Removes the trailing comma and all quotes, so a line becomes key:value
-                        // for findValue.
+                        // Removes the trailing comma and the quotes that are not escaped, so a
+                        // line becomes key:value for findValue; toUTF undoes the escapes.
                         if (w.LastIndexOf(",") == w.Length - 1)
                             w = w.Remove(w.Length - 1);
 
-                        lines[i] = w.Replace("\"","");
+                        lines[i] = System.Text.RegularExpressions.Regex.Replace(w, "\\\\.|\"", m => m.Value == "\"" ? "" : m.Value);
                     }
 
                     // The &= operator keeps going after a failure, so the later fields are still
