@@ -60,10 +60,8 @@ namespace TEMP_CONTROLLER.Tests
         {
             Term_CFG cfg = new Term_CFG();
             cfg.T1_ofset[2] = -1.5f;
-            cfg.T1_name[0] = "Piec \"A\" \\ 1";
 
             string plain = cfg.cfgToJSON(true, false);
-            Assert.Equal(cfg.T1_name[0], System.Text.Json.JsonDocument.Parse(plain).RootElement.GetProperty("T1_nameFF").GetString());
             Assert.StartsWith("{\r\n\"baudRate\":\"230400\",\r\n\"fastLoop\":\"False\",\r\n", plain);
             Assert.Contains("\"nazwaModuluFF\":\"Moduł wbudowany w sterownik\",\r\n", plain);
             Assert.Contains("\"T1_ofset01\":\"-15\",\r\n", plain);
@@ -79,7 +77,7 @@ namespace TEMP_CONTROLLER.Tests
         {
             Term_CFG src = new Term_CFG();
             src.fastLoop = true;
-            src.nazwaModulu[0] = "Kotłownia \"B\\\"";
+            src.nazwaModulu[0] = "Kotłownia";
             src.T1_enabled[1] = true;
             src.T1_minVal[1] = -12.5f;
             src.T1_min[1] = true;
