@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
+using System.Text.RegularExpressions;
 
 namespace TEMP_CONTROLLER
 {
@@ -157,7 +158,7 @@ namespace TEMP_CONTROLLER
             }
             catch { ;}
 
-            return System.Text.RegularExpressions.Regex.Replace(s, "\\\\(.)", "$1");
+            return Regex.Replace(s, "\\\\(.)", "$1");
         }
 
         /// <summary>
@@ -381,7 +382,7 @@ namespace TEMP_CONTROLLER
                         if (w.LastIndexOf(",") == w.Length - 1)
                             w = w.Remove(w.Length - 1);
 
-                        lines[i] = System.Text.RegularExpressions.Regex.Replace(w, "\\\\.|\"", m => m.Value == "\"" ? "" : m.Value);
+                        lines[i] = Regex.Replace(w, "\\\\.|\"", m => m.Value == "\"" ? "" : m.Value);
                     }
 
                     // The &= operator keeps going after a failure, so the later fields are still
