@@ -101,12 +101,12 @@ namespace TEMP_CONTROLLER
             if (!withDegrees)
                 st = "";
 
-            if (temp == -127f) return "Błąd";
-            if (temp == -200f) return "Nie odcz."; //nie odczytano jeszcze
-            if (temp == -255f) return "Brak term.";
+            if (temp == BAD_TEMP) return "Błąd";
+            if (temp == NOT_JET_READED) return "Nie odcz."; //nie odczytano jeszcze
+            if (temp == NO_TERM) return "Brak term.";
 
-            // Any other value at or below -127 is shown as an error.
-            if (temp > -127)
+            // Any other value at or below BAD_TEMP is shown as an error.
+            if (temp > BAD_TEMP)
                 return temp.ToString("0.0") + st;
             else return "Błąd";
         }
