@@ -69,7 +69,7 @@ namespace TEMP_CONTROLLER
         public static float tempToReal(int temp)
         {
             if (temp < 0)
-                return (float)temp;
+                return temp;
 
             return (float)((temp - 5000) / 10d);
         }
